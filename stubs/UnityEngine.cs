@@ -43,9 +43,8 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component { }
-    public class MonoBehaviour : Behaviour { }
-    public class Canvas : Behaviour
+    public class MonoBehaviour : Component { }
+    public class Canvas : Component
     {
         // The topmost canvas at or above this one.
         public Canvas rootCanvas
