@@ -12,8 +12,6 @@ public class Language : MonoBehaviour
     private Dictionary<string, string> strings = new Dictionary<string, string>();
     private string currentLanguage;
 
-    public static Language main { get { return _main; } }
-
     // The game makes its Language at start, with the language stored in PlayerPrefs.
     private void Awake()
     {
