@@ -191,10 +191,11 @@ public static class Rtl
     // bidi directions. Neutrals are 'N'.
     private static char Dir(TMP_CharacterInfo ci)
     {
-        // Sprites count as L; IsRtl is checked before IsLetterOrDigit, so characters in those
-        // blocks are R and Latin letters and other digits are L.
+        // Sprites and digits count as L, Arabic-Indic digits too, so a number keeps its order;
+        // other characters in the IsRtl blocks are R and Latin letters are L.
         if (ci.elementType == TMP_TextElementType.Sprite) return 'L';
         char c = ci.character;
+        if (char.IsDigit(c)) return 'L';
         if (IsRtl(c)) return 'R';
         if (char.IsLetterOrDigit(c)) return 'L';
         return 'N';

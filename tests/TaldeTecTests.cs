@@ -114,6 +114,7 @@ public class TaldeTecTests
     public void NumbersKeepTheirSignsAndNeutralsTakeTheDirectionAroundThem()
     {
         Assert.Equal("-3.5% ع", Drawn(Text("ع -3.5%")));
+        Assert.Equal("١٢٣ ع", Drawn(Text("ع ١٢٣")));
         Assert.Equal("ع abc def", Drawn(Text("abc def ع")));
         Assert.Equal("abc ع", Drawn(Text("ع abc")));
     }
