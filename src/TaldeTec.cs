@@ -14,6 +14,7 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// TaldeTec for Subnautica. Draws the game's Arabic TextMeshPro text right to
@@ -68,12 +69,10 @@ public class TaldeTec : BaseUnityPlugin
                 postfix: new HarmonyMethod(typeof(TaldeTec).GetMethod("LoadLanguageFilePostfix")));
 
             // Every time TextMeshPro lays out a text, its Arabic lines are reordered.
-            TMPro.TMPro_EventManager.TEXT_CHANGED_EVENT.Add(new Action<UnityEngine.Object>(OnTextChanged));
+            TMPro_EventManager.TEXT_CHANGED_EVENT.Add(OnTextChanged);
 
             // The credit line is placed when the main menu's scene is loaded.
-            UnityEngine.SceneManagement.SceneManager.sceneLoaded +=
-                new UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene,
-                                                   UnityEngine.SceneManagement.LoadSceneMode>(OnSceneLoaded);
+            SceneManager.sceneLoaded += OnSceneLoaded;
             Logger.LogInfo("TaldeTec ready");
         }
         catch (Exception e)
@@ -85,30 +84,28 @@ public class TaldeTec : BaseUnityPlugin
     }
 
     // Puts the credit on the root canvas of the main menu, once per canvas.
-    private static void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene,
-                                      UnityEngine.SceneManagement.LoadSceneMode mode)
+    private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         try
         {
             // Runs on every scene load; scenes without a MainMenuRightSide return here.
             var menu = UnityEngine.Object.FindObjectOfType<MainMenuRightSide>();
             if (menu == null) return;
-            var canvas = ((Component)menu).GetComponentInParent<Canvas>();
+            var canvas = menu.GetComponentInParent<Canvas>();
             if (canvas == null) return;
             canvas = canvas.rootCanvas;
             // This name check keeps one label per root canvas across repeated loads; it must match
             // the name given on the next lines.
-            if (((Component)canvas).transform.Find("ObdalixCredit") != null) return;
+            if (canvas.transform.Find("ObdalixCredit") != null) return;
             // The font the game's own text takes, or none.
-            var any = ((Component)canvas).GetComponentsInChildren<TMP_Text>(true);
+            var any = canvas.GetComponentsInChildren<TMP_Text>(true);
             TMP_Text font = null;
             for (int i = 0; i < any.Length; i++)
             {
                 if (any[i].font != null) { font = any[i]; break; }
             }
-            string objectName = "ObdalixCredit";
-            var go = new GameObject(objectName, typeof(RectTransform));
-            go.transform.SetParent(((Component)canvas).transform, false);
+            var go = new GameObject("ObdalixCredit", typeof(RectTransform));
+            go.transform.SetParent(canvas.transform, false);
             // The bottom of the window, in the middle.
             var rt = (RectTransform)go.transform;
             // Anchor and pivot both sit at bottom centre, so the 900 by 40 box rests 12 units
@@ -167,7 +164,7 @@ public class TaldeTec : BaseUnityPlugin
         busy.Add(id);
         // Only vertices and UV0 are pushed, the two arrays Apply changes; the finally block frees
         // the ID even after an exception so later layouts are handled.
-        try { if (Rtl.Apply(tmp, flipLeft == null || flipLeft.Value)) tmp.UpdateVertexData(TMPro.TMP_VertexDataUpdateFlags.Vertices | TMPro.TMP_VertexDataUpdateFlags.Uv0); }
+        try { if (Rtl.Apply(tmp, flipLeft == null || flipLeft.Value)) tmp.UpdateVertexData(TMP_VertexDataUpdateFlags.Vertices | TMP_VertexDataUpdateFlags.Uv0); }
         catch (Exception e) { Debug.LogError("[Obdalix] rtl: " + e); }
         finally { busy.Remove(id); }
     }
