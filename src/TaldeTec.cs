@@ -98,11 +98,11 @@ public class TaldeTec : BaseUnityPlugin
             // the name given on the next lines.
             if (canvas.transform.Find("ObdalixCredit") != null) return;
             // The font the game's own text takes, or none.
-            var any = canvas.GetComponentsInChildren<TMP_Text>(true);
-            TMP_Text font = null;
-            for (int i = 0; i < any.Length; i++)
+            var texts = canvas.GetComponentsInChildren<TMP_Text>(true);
+            TMP_Text fontSource = null;
+            for (int i = 0; i < texts.Length; i++)
             {
-                if (any[i].font != null) { font = any[i]; break; }
+                if (texts[i].font != null) { fontSource = texts[i]; break; }
             }
             var go = new GameObject("ObdalixCredit", typeof(RectTransform));
             go.transform.SetParent(canvas.transform, false);
@@ -116,7 +116,7 @@ public class TaldeTec : BaseUnityPlugin
             rt.anchoredPosition = new Vector2(0f, 12f);
             rt.sizeDelta = new Vector2(900f, 40f);
             var tmp = go.AddComponent<TextMeshProUGUI>();
-            if (font != null) tmp.font = font.font;
+            if (fontSource != null) tmp.font = fontSource.font;
             tmp.fontSize = 24f;
             tmp.alignment = TextAlignmentOptions.Bottom;
             // With wrapping off the credit stays on one line even if it is wider than the box.
@@ -213,11 +213,11 @@ public static class Rtl
             if (("%.,:+-$/").IndexOf(c) < 0) continue;
             // Worked cases: '.' in "3.5" and '%' in "50%" become L; '-' in "-5" becomes L; '-' in
             // "5-" and '.' in "x.5" stay N.
-            bool L = i > 0 && char.IsDigit(chars[i - 1]);
-            bool R = i + 1 < n && char.IsDigit(chars[i + 1]);
-            if (!L || !R && c != '%')
+            bool digitBefore = i > 0 && char.IsDigit(chars[i - 1]);
+            bool digitAfter = i + 1 < n && char.IsDigit(chars[i + 1]);
+            if (!digitBefore || !digitAfter && c != '%')
             {
-                if (!R) continue;        // prefix sign with no digit after it
+                if (!digitAfter) continue;        // prefix sign with no digit after it
                 if (c != '+' && c != '-' && c != '$') continue;
             }
             d[i] = 'L';
@@ -234,8 +234,8 @@ public static class Rtl
             // and a Latin word becomes R.
             char l = s > 0 ? d[s - 1] : 'R';
             char r = e < n ? d[e] : 'R';
-            var e2 = (l == 'L' && r == 'L') ? 'L' : 'R';
-            for (int i = s; i < e; i++) d[i] = e2;
+            var runDir = (l == 'L' && r == 'L') ? 'L' : 'R';
+            for (int i = s; i < e; i++) d[i] = runDir;
             s = e;
         }
 
@@ -285,12 +285,12 @@ public static class Rtl
         bool touched = false;
         for (int li = 0; li < ti.lineCount; li++)
         {
-            var li_ = ti.lineInfo[li];
+            var line = ti.lineInfo[li];
             var idx = new List<int>();
             bool rtl = false;
             // The characterCount bound keeps line ranges from running past the filled character
             // array.
-            for (int i = li_.firstCharacterIndex; i <= li_.lastCharacterIndex && i < ti.characterCount; i++)
+            for (int i = line.firstCharacterIndex; i <= line.lastCharacterIndex && i < ti.characterCount; i++)
             {
                 char c = ch[i].character;
                 // Skipped characters keep their positions.
@@ -305,23 +305,23 @@ public static class Rtl
             while (m > 0 && ch[idx[m - 1]].character == ' ') m--;
             // The line was only spaces.
             if (m == 0) continue;
-            var dirs = new char[m]; var cs = new char[m];
+            var dirs = new char[m]; var chars = new char[m];
             // Span from the smallest origin to the largest xAdvance of the kept characters;
             // reordered characters are packed from its left end.
             float left = float.MaxValue, right = float.MinValue;
             for (int i = 0; i < m; i++)
             {
-                var c0 = ch[idx[i]];
-                dirs[i] = Dir(c0); cs[i] = c0.character;
-                left = Mathf.Min(left, c0.origin); right = Mathf.Max(right, c0.xAdvance);
+                var info = ch[idx[i]];
+                dirs[i] = Dir(info); chars[i] = info.character;
+                left = Mathf.Min(left, info.origin); right = Mathf.Max(right, info.xAdvance);
             }
-            var order = Order(dirs, cs);
+            var order = Order(dirs, chars);
             float cur = left, nudge = 0f;
-            if (flipLeft && LeftAligned(li_.alignment))
+            if (flipLeft && LeftAligned(line.alignment))
             {
                 // Example: xMax 400, margin.z 10 and marginRight 0 give boxR 390; with right at
                 // 250 the nudge is 140.
-                float boxR = rect.xMax - margin.z - li_.marginRight;
+                float boxR = rect.xMax - margin.z - line.marginRight;
                 if (boxR > right) nudge = boxR - right;
             }
             // Trailing spaces are moved by the same nudge as the rest of the line.
